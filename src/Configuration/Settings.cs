@@ -1,0 +1,24 @@
+namespace vstudio2.Configuration {
+    
+    
+    [global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
+    [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.VisualStudio.Editors.SettingsDesigner.SettingsSingleFileGenerator", "9.0.0.0")]
+    internal sealed partial class Settings : global::System.Configuration.ApplicationSettingsBase {
+        #region Default
+        
+        public static Settings Default {
+            get {
+                return defaultInstance;
+            }
+        }
+        #endregion
+
+        #region Default
+        
+        public Settings() {
+        }
+        #endregion
+
+        private static Settings defaultInstance = ((Settings)(global::System.Configuration.ApplicationSettingsBase.Synchronized(new Settings())));
+    }
+}
