@@ -181,9 +181,8 @@ namespace vstudio2
             Rectangle r = new Rectangle(2, Size.Height - 10, Size.Width - 4, 8);
             g.FillRectangle(Brushes.DarkGoldenrod, r);
             Font font = new Font(FontFamily.GenericSansSerif, 6);
-            // A control built straight from a node may have an empty rather than null Name, so the
-            // node name fallback applies only when Name is null.
-            if (Name != null)
+            // A control built straight from a node has an empty Name and shows the node's name.
+            if (Name != "")
             {
                 g.DrawString(Name, font, Brushes.Black, new RectangleF(r.X, r.Y, r.Width, r.Height));
             }

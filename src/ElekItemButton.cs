@@ -85,8 +85,6 @@ namespace vstudio2
                 }
                 else
                 {
-                    // Resends the fixed integer, but clicks still send v, so the node receives
-                    // both kinds of value.
                     enode.sendValue(intval);
                 }
             }
@@ -111,7 +109,7 @@ namespace vstudio2
                     }
                     if (enode != null)
                     {
-                        enode.sendValue(v);
+                        Send();
                     }
                     Invalidate();
                 }

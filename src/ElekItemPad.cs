@@ -65,10 +65,10 @@ namespace vstudio2
 
             clientRect.Width /= 2;
             clientRect.Height /= 2;
-            // The marker moves right as vx grows and up as vy grows, from the top-left of the
+            // The marker moves right as vx grows and up as vy grows, from the bottom-left of the
             // content area.
             clientRect.X += (int) (vx * clientRect.Width);
-            clientRect.Y -= (int)(vy * clientRect.Height);
+            clientRect.Y += (int)((1 - vy) * clientRect.Height);
             e.Graphics.FillRectangle(Brushes.Aquamarine, clientRect);
 
             paintBorder(e.Graphics);
@@ -97,9 +97,9 @@ namespace vstudio2
             {
                 if (test)
                 {
-                    // Both axes use the start point minus the current one, so dragging left raises
-                    // vx and dragging up raises vy, 0.01 per pixel, clamped to 0..1.
-                    vx = Math.Min(Math.Max(vox + ((xo - e.X) * 0.01f), 0f), 1f);
+                    // Dragging right raises vx and dragging up raises vy, 0.01 per pixel, clamped
+                    // to 0..1.
+                    vx = Math.Min(Math.Max(vox + ((e.X - xo) * 0.01f), 0f), 1f);
                     vy = Math.Min(Math.Max(voy + ((yo - e.Y) * 0.01f), 0f), 1f);
                     vox = vx;
                     voy = vy;

@@ -226,6 +226,11 @@ namespace vstudio2
                             ElekFloat ef = Values[n] as ElekFloat;
                             if (ef != null) ef.value = (float)current0;
                         }
+                        else if (current0.GetType() == typeof(int))
+                        {
+                            ElekInt ei = Values[n] as ElekInt;
+                            if (ei != null) ei.value = (int)current0;
+                        }
                         else if (current0.GetType() == typeof(Bitmap))
                         {
                             if (Values[n] is Bitmap) Values[n] = (Bitmap)current0;

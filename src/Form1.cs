@@ -25,8 +25,7 @@ namespace vstudio2
             demo = false;
 			elektrolist=new ArrayList();
 			form=this;
-			root=Process.GetCurrentProcess().MainModule.FileName;
-			root=root.Substring(0,root.LastIndexOf('\\'));
+			root=Application.StartupPath;
 			tooltip=new ToolTip();
 			InitializeComponent();
             System.Windows.Forms.Timer t = new System.Windows.Forms.Timer();
