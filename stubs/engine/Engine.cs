@@ -77,7 +77,7 @@ namespace vstudio2
                     t.Start(c);
                 }
             }
-            catch (SocketException)
+            catch (Exception)
             {
             }
         }
@@ -85,10 +85,11 @@ namespace vstudio2
         void Serve(object o)
         {
             TcpClient c = (TcpClient)o;
-            string peer = c.Client.RemoteEndPoint.ToString();
-            Console.WriteLine("connected " + peer);
+            string peer = "";
             try
             {
+                peer = c.Client.RemoteEndPoint.ToString();
+                Console.WriteLine("connected " + peer);
                 Stream s = c.GetStream();
                 OscMessage m;
                 while ((m = OscMessage.Read(s)) != null)
