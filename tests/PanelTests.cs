@@ -59,6 +59,21 @@ public class PanelTests : PanelTest
         Mouse(tint, "Move", 42, 12);
         // Orange, hue 30, turns yellow at hue 60.
         Sent("\\mixer\\tint FFFFFF00");
+        // A double-click opens the colour dialog, closed here as soon as it shows.
+        Form dialog = null;
+        Timer t = new Timer();
+        t.Tick += (sender, e) =>
+        {
+            foreach (Form f in Application.OpenForms)
+            {
+                if (f != form) dialog = f;
+            }
+            if (dialog != null) dialog.Close();
+        };
+        t.Start();
+        Mouse(tint, "DoubleClick", 12, 12);
+        t.Stop();
+        Assert.NotNull(dialog);
     }
 
     [Fact]
