@@ -6,7 +6,7 @@ using System.Xml;
 namespace vstudio2
 {
     /// <summary>
-    /// Momentary or toggle button. Its value is 0 or 1, or a fixed integer sent on resend.
+    /// Momentary or toggle button. Its value is 0 or 1, or a fixed integer sent in its place.
     /// </summary>
     class ElekItemButton : ElekItem
     {
