@@ -39,14 +39,14 @@ namespace vstudio2
 
         public void Add(Elektronika e)
         {
-            int bottom = 0;
-            foreach (Control c in Controls)
-            {
-                bottom = Math.Max(bottom, c.Bottom);
-            }
             if (!AddBlocks(e.xn, e, null))
             {
                 // Laid out in rows below what is already there, at each Updated.
+                int bottom = 0;
+                foreach (Control c in Controls)
+                {
+                    bottom = Math.Max(bottom, c.Bottom);
+                }
                 nodeBuilt[e] = new Point(0, bottom);
             }
             e.Updated += new EventHandler(elektronika_Updated);
