@@ -190,6 +190,7 @@ namespace vstudio2
             {
                 g.DrawString(enode.Name, font, Brushes.Black, new RectangleF(r.X, r.Y, r.Width, r.Height));
             }
+            font.Dispose();
         }
 
         /// <summary>

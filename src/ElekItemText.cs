@@ -74,7 +74,9 @@ namespace vstudio2
                 }
                 // Removing the box and nulling it lets the next click open a fresh editor.
                 Controls.Remove(tbox);
+                TextBox removed = tbox;
                 tbox = null;
+                removed.Dispose();
             }
         }
 

@@ -400,6 +400,7 @@ namespace vstudio2
 
         public void Dispose()
         {
+            timerCheck.Stop();
             if (osc != null)
             {
                 osc.Stop();
@@ -477,7 +478,8 @@ namespace vstudio2
         {
             int prev = 0;
             int end = nodeFullName.IndexOf('\\', prev);
-            // A name with no backslash gives end = -1 and Substring throws.
+            // A name with no backslash names no node.
+            if (end < 0) return null;
             if (nodeFullName.Substring(prev, end - prev) == Name)
             {
                 ElekNode pnd = main;

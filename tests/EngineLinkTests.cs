@@ -25,6 +25,7 @@ public class EngineLinkTests : PanelTest
         Assert.Equal(Color.FromArgb(255, 255, 128, 0), studio.getNode("studio\\mixer\\tint").Values[0]);
         Assert.Equal(0.5f, ((ElekFloat)studio.getNode("studio\\fx\\position").Values[1]).value);
         Assert.Equal("Hello", studio.getNode("studio\\fx\\title").Values[0]);
+        Assert.Null(studio.getNode("studio"));
     }
 
     [Fact]
