@@ -209,31 +209,31 @@ namespace vstudio2
                     // either side are ignored.
                     for (int n = 0; n < msg.values.Count - 1 && n < Values.Count; ++n)
                     {
-                        object current0 = msg.values[n + 1];
-                        if (current0 == null) continue;
-                        if (current0.GetType() == typeof(string))
+                        object value = msg.values[n + 1];
+                        if (value == null) continue;
+                        if (value.GetType() == typeof(string))
                         {
                             // A value is stored only when the slot already holds the same kind, so
                             // a mismatched reply leaves the slot unchanged.
-                            if (Values[n] is string) Values[n] = current0;
+                            if (Values[n] is string) Values[n] = value;
                         }
-                        else if (current0.GetType() == typeof(Color))
+                        else if (value.GetType() == typeof(Color))
                         {
-                            if (Values[n] is Color) Values[n] = current0;
+                            if (Values[n] is Color) Values[n] = value;
                         }
-                        else if (current0.GetType() == typeof(float))
+                        else if (value.GetType() == typeof(float))
                         {
                             ElekFloat ef = Values[n] as ElekFloat;
-                            if (ef != null) ef.value = (float)current0;
+                            if (ef != null) ef.value = (float)value;
                         }
-                        else if (current0.GetType() == typeof(int))
+                        else if (value.GetType() == typeof(int))
                         {
                             ElekInt ei = Values[n] as ElekInt;
-                            if (ei != null) ei.value = (int)current0;
+                            if (ei != null) ei.value = (int)value;
                         }
-                        else if (current0.GetType() == typeof(Bitmap))
+                        else if (value.GetType() == typeof(Bitmap))
                         {
-                            if (Values[n] is Bitmap) Values[n] = (Bitmap)current0;
+                            if (Values[n] is Bitmap) Values[n] = value;
                         }
                     }
                 }
@@ -244,17 +244,17 @@ namespace vstudio2
                 {
                     for (int n = 0; n < msg.values.Count - 1 && n < Values.Count; ++n)
                     {
-                        object current1 = msg.values[n + 1];
-                        if (current1 == null) continue;
-                        if (current1.GetType() == typeof(float))
+                        object limit = msg.values[n + 1];
+                        if (limit == null) continue;
+                        if (limit.GetType() == typeof(float))
                         {
                             ElekFloat ef = Values[n] as ElekFloat;
-                            if (ef != null) ef.min = (float)current1;
+                            if (ef != null) ef.min = (float)limit;
                         }
-                        else if (current1.GetType() == typeof(int))
+                        else if (limit.GetType() == typeof(int))
                         {
                             ElekInt ei = Values[n] as ElekInt;
-                            if (ei != null) ei.min = (int)current1;
+                            if (ei != null) ei.min = (int)limit;
                         }
                     }
                 }
@@ -265,17 +265,17 @@ namespace vstudio2
                 {
                     for (int n = 0; n < msg.values.Count - 1 && n < Values.Count; ++n)
                     {
-                        object current1 = msg.values[n + 1];
-                        if (current1 == null) continue;
-                        if (current1.GetType() == typeof(float))
+                        object limit = msg.values[n + 1];
+                        if (limit == null) continue;
+                        if (limit.GetType() == typeof(float))
                         {
                             ElekFloat ef = Values[n] as ElekFloat;
-                            if (ef != null) ef.max = (float)current1;
+                            if (ef != null) ef.max = (float)limit;
                         }
-                        else if (current1.GetType() == typeof(int))
+                        else if (limit.GetType() == typeof(int))
                         {
                             ElekInt ei = Values[n] as ElekInt;
-                            if (ei != null) ei.max = (int)current1;
+                            if (ei != null) ei.max = (int)limit;
                         }
                     }
                 }
