@@ -459,7 +459,7 @@ namespace vstudio2
             if (!updateOK)
             {
                 // Timeout を 1秒とする。
-                if ((int)DateTime.Now.Ticks - updateTime > 10000000)
+                if ((int)DateTime.Now.Ticks - updateTime > TimeSpan.TicksPerSecond)
                 {
                     if (Updated != null)
                     {
