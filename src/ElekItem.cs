@@ -159,9 +159,9 @@ namespace vstudio2
         /// Adds room for the frame: 3 pixels each side across, 3 on top plus 11 for the title
         /// below. For example, 24x24 content gives a 30x38 control.
         /// </summary>
-        public void setSize(int clientWidth, int clientHeigth)
+        public void setSize(int clientWidth, int clientHeight)
         {
-            Size = new Size(clientWidth + 6, clientHeigth + 14);
+            Size = new Size(clientWidth + 6, clientHeight + 14);
         }
 
         /// <summary>
