@@ -146,9 +146,6 @@ namespace vstudio2
 		}
 		private void Form1_Resize(object sender, EventArgs e)
 		{
-			Size s=this.Size;
-			int w=s.Width;
-			int h=s.Height;
             SuspendLayout();
             ResumeLayout();
 		}
