@@ -13,11 +13,8 @@ namespace vstudio2.Configuration {
         }
         #endregion
 
-        #region Default
-        
         public Settings() {
         }
-        #endregion
 
         private static Settings defaultInstance = ((Settings)(global::System.Configuration.ApplicationSettingsBase.Synchronized(new Settings())));
     }
