@@ -28,7 +28,7 @@ namespace vstudio2
 
             // The sprite sheet holds 3 columns and nmaxb rows, one colour per row. Cell size is
             // derived from that, so changing the image means changing this count.
-            nmaxb = 16; // based on inessed image
+            nmaxb = 16;
             int h = image.Height / nmaxb;
             int w = image.Width / 3;
             // Each cell takes one gap pixel, with none after the last. For example, 8 cells of
